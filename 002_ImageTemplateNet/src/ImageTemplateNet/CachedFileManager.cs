@@ -1,0 +1,127 @@
+namespace ImageTemplateNet
+{
+    using System;
+    using System.Threading;
+    using log4net;
+    using System.IO;
+
+    public class CachedFileManager
+    {   
+	    private static readonly ILog log = LogManager.GetLogger(typeof(CachedFileManager));
+        private static CachedFileManager s_Instance = new CachedFileManager();
+
+        private DirectoryInfo m_cacheDir;
+
+        private Thread t;
+        private int m_CachedFileMaximumAccessTimeMinutes;
+        private bool threadRunning = false;
+        private object deleteFileLock = new object();
+        
+
+        protected CachedFileManager()
+        {
+            
+        }
+
+        #region Properties
+        public static CachedFileManager Instance
+        {
+            get
+            {
+                return s_Instance;
+            }
+        }
+        #endregion
+
+        #region Private Methods
+
+        public void Start()
+        {
+            t = new Thread(CleanDirectoryThreadEntry);
+            t.Start();
+        }
+
+        public void Stop()
+        {
+            threadRunning = false;
+        }
+
+        
+        public void PurgeDirectory()
+        {
+            DirectoryInfo cacheDir = GetCacheDir();
+            if (cacheDir.Exists)
+            {
+                FileInfo[] files;
+                DateTime now;
+                lock (deleteFileLock)
+                {
+                    files = cacheDir.GetFiles();
+                    now = DateTime.Now;
+                    foreach (var fileInfo in files)
+                    {
+                        try
+                        {
+                            fileInfo.Delete();
+                        }
+                        catch (Exception ex)
+                        {
+                            log.Error("Problem purging file from the cache", ex);
+                        }
+                    }
+                }
+            }
+        }
+
+        private DirectoryInfo GetCacheDir()
+        {
+            if (m_cacheDir == null)
+            {
+                string cacheDirPath = ImageTemplateConfiguration.Instance.ImageCacheDirectoryPath;
+                m_CachedFileMaximumAccessTimeMinutes = 60;
+
+                DirectoryInfo cacheDir = new DirectoryInfo(cacheDirPath);
+                m_cacheDir = cacheDir;
+            }
+            return m_cacheDir;
+        }
+
+        private void CleanDirectoryThreadEntry()
+        {
+            threadRunning = true;
+            while (threadRunning)
+            {
+                DirectoryInfo cacheDir =  GetCacheDir();
+                if (cacheDir.Exists)
+                {
+                    FileInfo[] files;
+                    DateTime now;
+                    lock (deleteFileLock)
+                    {
+                        files = cacheDir.GetFiles();
+                        now = DateTime.Now;
+                        foreach (var fileInfo in files)
+                        {
+                            try
+                            {
+                                var timeSinceLastAccessed = now.Subtract(fileInfo.LastAccessTime);
+                                if (timeSinceLastAccessed.TotalMinutes >= m_CachedFileMaximumAccessTimeMinutes)
+                                {
+                                    fileInfo.Delete();
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                log.Error("Problem deleting file from the cache", ex);
+                            }
+
+                       }
+                    }
+                }
+                Thread.Sleep(60 * 1000); // 1 minute
+            }
+        }
+
+        #endregion
+    }
+}
