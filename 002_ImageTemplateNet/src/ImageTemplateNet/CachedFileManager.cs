@@ -4,6 +4,7 @@ namespace ImageTemplateNet
     using System.Threading;
     using log4net;
     using System.IO;
+    using System.Web;
 
     public class CachedFileManager
     {   
@@ -77,7 +78,10 @@ namespace ImageTemplateNet
         {
             if (m_cacheDir == null)
             {
-                string cacheDirPath = ImageTemplateConfiguration.Instance.ImageCacheDirectoryPath;
+                // Mapped under the application's folder, as the worker maps it; this also works
+                // on the cleaner's thread, which has no request.
+                string cacheDirPath = Path.Combine(HttpRuntime.AppDomainAppPath,
+                    ImageTemplateConfiguration.Instance.ImageCacheDirectoryPath.TrimStart('~', '/'));
                 m_CachedFileMaximumAccessTimeMinutes = 60;
 
                 DirectoryInfo cacheDir = new DirectoryInfo(cacheDirPath);

@@ -4,7 +4,6 @@ using System.Xml;
 using log4net;
 using System.Collections;
 using System.Collections.Generic;
-using Lantadex.Common.Config;
 using System.IO;
 using Lantadex.Common.Xml;
 using System.Drawing;

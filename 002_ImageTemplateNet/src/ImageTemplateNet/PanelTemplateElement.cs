@@ -38,9 +38,7 @@ namespace ImageTemplateNet
                 {
                     //random
                     Random r = new Random(DateTime.Now.Millisecond);
-                    // The random angle lies between Start and Start + End, not between Start and
-                    // End.
-                    angle1 =(float)(panelConfig.Angle.Start + (r.NextDouble() * panelConfig.Angle.End));
+                    angle1 =(float)(panelConfig.Angle.Start + (r.NextDouble() * (panelConfig.Angle.End - panelConfig.Angle.Start)));
                     if (panelConfig.RandomAngleDirection == RandomAngleDirection.Both)
                     {
                         //apply a 50/50 chance to flip the angle direction
@@ -108,8 +106,7 @@ namespace ImageTemplateNet
             else
             {
                 Image imgW = ImageUtility.RotateImage(panelImage, panelConfig.BackgroundColor, angle1);
-                // Drawn at the origin of the parent graphics, not at the element's position.
-                panelGraphics.DrawImage(imgW, 0, 0);
+                panelGraphics.DrawImage(imgW, panelConfig.X, panelConfig.Y);
             }
 
             if (panelConfig.BorderWidth > 0)

@@ -30,7 +30,8 @@ namespace ImageTemplateNet
 
         protected TemplateImageGeneratorWorker()
         {
-                m_MaxPerGenerationPerSecond = int.MaxValue;
+                m_MaxPerGenerationPerSecond = ImageGenerationThrottleConstants.IS_LITEEDITION_COMPILE
+                    ? ImageGenerationThrottleConstants.LITEEDITION_MAX_GEN_PER_SECOND : int.MaxValue;
         }
 
         #region Properties
