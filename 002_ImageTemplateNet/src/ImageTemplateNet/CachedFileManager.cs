@@ -87,6 +87,8 @@ namespace ImageTemplateNet
                 DirectoryInfo cacheDir = new DirectoryInfo(cacheDirPath);
                 m_cacheDir = cacheDir;
             }
+            // The worker creates the folder later, so whether it exists is read again each time.
+            m_cacheDir.Refresh();
             return m_cacheDir;
         }
 
