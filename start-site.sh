@@ -11,9 +11,9 @@ if [ "$2" != "--no-build" ]; then
     mkdir -p "$site/bin"
     cp 002_ImageTemplateNet/bin/Release/net48/*.dll "$site/bin/"
 fi
-export MONO_IOMAP=all
-pkill -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:9000" || true
-[ -f /tmp/imagetemplatenet-nginx.pid ] && nginx -c /tmp/imagetemplatenet-nginx.conf -s stop 2>/dev/null || true
+# a site started before is stopped first
+pkill -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:9000" && sleep 1
+[ -f /tmp/imagetemplatenet-nginx.pid ] && nginx -c /tmp/imagetemplatenet-nginx.conf -s stop 2>/dev/null && sleep 1
 nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9000 > /tmp/imagetemplatenet-fastcgi.log 2>&1 &
 cat > /tmp/imagetemplatenet-nginx.conf <<CONF
 pid /tmp/imagetemplatenet-nginx.pid;

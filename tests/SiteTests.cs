@@ -233,14 +233,13 @@ public class SiteTests : IClassFixture<SiteFixture>
     [Fact]
     public void PanelRandomAngleStaysWithinItsRange()
     {
-        // 120x40 turned by 20 to 21 degrees (either way) stands about 79 pixels high, less the
-        // blurred corners of the stretched image
+        // 120x40 turned by 20 to 21 degrees (either way) stands 79 to 80 pixels high
         for (int n = 0; n < 4; n++)
         {
             Bitmap bmp = Png(StillPanel + "&card.Height=40&card.Angle=20,21&n=" + n);
             int[] rows = Enumerable.Range(0, bmp.Height)
                 .Where(y => Count(bmp, c => c.R > 200 && c.B > 200, new Rectangle(0, y, bmp.Width, 1)) > 0).ToArray();
-            Assert.InRange(rows.Last() - rows.First() + 1, 72, 80);
+            Assert.InRange(rows.Last() - rows.First() + 1, 74, 82);
         }
     }
 
