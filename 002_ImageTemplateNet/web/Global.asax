@@ -3,6 +3,7 @@
     // The cleaner deletes cached images that have not been used for an hour.
     void Application_Start(object sender, EventArgs e)
     {
+        log4net.Config.XmlConfigurator.Configure();
         ImageTemplateNet.CachedFileManager.Instance.Start();
     }
 
