@@ -90,7 +90,7 @@ namespace ImageTemplateNet
 		}
 		public RectangleF FBounds
 		{
-			get{return new RectangleF(m_X,m_Y,Size.Width,Size.Height);}
+			get{return new RectangleF(new PointF(m_X,m_Y),Size);}
 		}
 
 		/// <summary>
