@@ -94,7 +94,7 @@ namespace Gif.Components
         private void SpliceFrame(byte[] gif)
         {
             int globalBits = gif[10] & 7;
-            int globalTableLength = (gif[10] & 0x80) != 0 ? 3 << (globalBits + 1) : 0;
+            int globalTableLength = TableLength(gif[10]);
             int pos = 13 + globalTableLength;
             int transparency = 0;
             int transparentIndex = 0;
@@ -113,9 +113,10 @@ namespace Gif.Components
             Write(transparentIndex, 0);
 
             int imagePacked = gif[pos + 9];
+            int localTableLength = TableLength(imagePacked);
             m_Out.Write(gif, pos, 9);
             pos += 10;
-            if ((imagePacked & 0x80) != 0)
+            if (localTableLength > 0)
             {
                 Write(imagePacked);
             }
@@ -124,8 +125,16 @@ namespace Gif.Components
                 Write(0x80 | (imagePacked & 0x40) | globalBits);
                 m_Out.Write(gif, 13, globalTableLength);
             }
-            int end = SkipSubBlocks(gif, pos + 1 + ((imagePacked & 0x80) != 0 ? 3 << ((imagePacked & 7) + 1) : 0));
+            int end = SkipSubBlocks(gif, pos + localTableLength + 1);
             m_Out.Write(gif, pos, end - pos);
+        }
+
+        /// <summary>
+        /// The byte length of the colour table that a packed field announces, 0 for none.
+        /// </summary>
+        private static int TableLength(int packed)
+        {
+            return (packed & 0x80) != 0 ? 3 << ((packed & 7) + 1) : 0;
         }
 
         private static int SkipSubBlocks(byte[] gif, int pos)

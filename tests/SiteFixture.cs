@@ -27,7 +27,7 @@ public class SiteFixture : IDisposable
         Run(Path.Combine(Root, "start-site.sh") + " " + Site + " --no-build");
         for (int tries = 0; Get("template=defaultTemplate").Status != HttpStatusCode.OK; tries++)
         {
-            Assert(tries < 60, "the site did not start");
+            Xunit.Assert.True(tries < 60, "the site did not start");
             Thread.Sleep(1000);
         }
     }
@@ -58,8 +58,8 @@ public class SiteFixture : IDisposable
     public Bitmap GetImage(string query, string contentType)
     {
         Response response = Get(query);
-        Assert(response.Status == HttpStatusCode.OK, query + " gave " + response.Status + ": " + response.Text);
-        Assert(response.ContentType == contentType, query + " gave " + response.ContentType);
+        Xunit.Assert.True(response.Status == HttpStatusCode.OK, query + " gave " + response.Status + ": " + response.Text);
+        Xunit.Assert.True(response.ContentType == contentType, query + " gave " + response.ContentType);
         return new Bitmap(new MemoryStream(response.Body));
     }
 
@@ -87,14 +87,6 @@ public class SiteFixture : IDisposable
         using (Process process = Process.Start(info))
         {
             process.WaitForExit();
-        }
-    }
-
-    private static void Assert(bool condition, string message)
-    {
-        if (!condition)
-        {
-            throw new InvalidOperationException(message);
         }
     }
 
