@@ -20,6 +20,8 @@ public class DrawingTests
         Assert.Equal(Color.Red.ToArgb(), ColorUtility.GetColor("Red").ToArgb());
         Assert.Equal(Color.Empty, ColorUtility.GetColor(""));
         Assert.Equal(Color.FromArgb(255, 0, 0x1F, 0).ToArgb(), HexColor.GetColorFromHex("FF001F00").ToArgb());
+        Assert.Equal(Color.FromArgb(255, 0, 0x1F, 0).ToArgb(), HexColor.GetColorFromHex("001F00").ToArgb());
+        Assert.Equal(Color.FromArgb(255, 0xFF, 0xEE, 0xDD).ToArgb(), ColorUtility.GetColor("#ffeedd").ToArgb());
     }
 
     [Fact]
@@ -39,7 +41,7 @@ public class DrawingTests
 
             float textWidth = g.MeasureString("Hello there", font).Width;
             var narrow = new RectangleF(3, 4, 10, 10);
-            Assert.Equal(textWidth * 2.05f, FontUtility.GetClosestBoundsFit(g, font, "Hello there", box, narrow).Width, 2);
+            Assert.Equal(textWidth * 1.05f, FontUtility.GetClosestBoundsFit(g, font, "Hello there", box, narrow).Width, 2);
             var wide = new RectangleF(3, 4, 1000, 10);
             Assert.Equal(wide, FontUtility.GetClosestBoundsFit(g, font, "Hello there", box, wide));
         }

@@ -168,14 +168,17 @@ public class SiteTests : IClassFixture<SiteFixture>
         var delays = new List<int>();
         for (int i = 0; i + 5 < gif.Length; i++)
             if (gif[i] == 0x21 && gif[i + 1] == 0xF9 && gif[i + 2] == 4) delays.Add(gif[i + 4] | gif[i + 5] << 8);
-        Assert.Equal(new[] { 50, 100 }, delays);
+        Assert.Equal(new[] { 50, 100, 50 }, delays);
         Assert.Contains("NETSCAPE2.0\u0003\u0001\0\0", Encoding.ASCII.GetString(gif));
 
         var bmp = new Bitmap(new MemoryStream(gif));
-        Assert.Equal(2, bmp.GetFrameCount(FrameDimension.Time));
+        Assert.Equal(3, bmp.GetFrameCount(FrameDimension.Time));
         Assert.True(Count(bmp, IsRed) > 10);
         bmp.SelectActiveFrame(FrameDimension.Time, 1);
         Assert.True(Count(bmp, c => c.B > 150 && c.R < 100) > 10);
+        // a percentage size is of the frame's size
+        bmp.SelectActiveFrame(FrameDimension.Time, 2);
+        Assert.True(Near(bmp.GetPixel(60, 20), Color.White));
     }
 
     [Fact]

@@ -70,6 +70,7 @@ public class ImageUtility
                 g.Clear(backgroundColor);
 
                 g.DrawImage(aliasedBmp, 0, 0);
+                g.Dispose();
 
                 return outputBitmap;
             }
@@ -123,6 +124,8 @@ public class ImageUtility
 
         //Get the bounds of the new image
         RectangleF bounds = pts.GetBounds();
+        pts.Dispose();
+        m.Dispose();
 
         //Find the smallest, largest x,y co-ords of the sample of corners.
         float posX = 0;

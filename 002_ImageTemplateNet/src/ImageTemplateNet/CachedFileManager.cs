@@ -15,7 +15,7 @@ namespace ImageTemplateNet
 
         private Thread t;
         private int m_CachedFileMaximumAccessTimeMinutes;
-        private bool threadRunning = false;
+        private volatile bool threadRunning = false;
         private object deleteFileLock = new object();
         
 
@@ -38,6 +38,7 @@ namespace ImageTemplateNet
 
         public void Start()
         {
+            threadRunning = true;
             t = new Thread(CleanDirectoryThreadEntry);
             t.Start();
         }
@@ -94,7 +95,6 @@ namespace ImageTemplateNet
 
         private void CleanDirectoryThreadEntry()
         {
-            threadRunning = true;
             while (threadRunning)
             {
                 DirectoryInfo cacheDir =  GetCacheDir();

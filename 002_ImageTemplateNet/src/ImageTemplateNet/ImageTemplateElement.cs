@@ -29,11 +29,11 @@ namespace ImageTemplateNet
             {
                 defaultImageDir = GetFullPath(imageConfig.BaseImageDir);
                 // A DirectoryInfo is created again only when the path differs, comparing FullName
-                // with the raw configured value.
+                // with the mapped value.
                 if (context.Template.ImageDirectory == null ||
-                    context.Template.ImageDirectory.FullName != imageConfig.BaseImageDir)
+                    context.Template.ImageDirectory.FullName != defaultImageDir)
                 {
-                    context.Template.ImageDirectory = new DirectoryInfo(imageConfig.BaseImageDir);
+                    context.Template.ImageDirectory = new DirectoryInfo(defaultImageDir);
                 }
             }
             else
@@ -116,9 +116,10 @@ namespace ImageTemplateNet
                     {
                         if (img.Width > drawRect.Width || img.Height > drawRect.Height)
                         {
-                            // The earlier bitmap is replaced without being disposed; only the last
-                            // one is disposed in finally.
+                            // The full-size bitmap is disposed here; the resized one in finally.
+                            Bitmap original = img;
                             img = this.Resize(img, drawRect.Size);
+                            original.Dispose();
                         }
                     }
 

@@ -10,6 +10,7 @@ using System.Drawing;
 using Lantadex.Drawing;
 using System.Drawing.Imaging;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Web;
 
 namespace ImageTemplateNet
@@ -383,12 +384,13 @@ namespace ImageTemplateNet
         }
         public static ImageTemplateManager Instance
         {
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
                 // The config is rebuilt whenever more than 10 seconds have passed since the last
                 // load, so template objects fetched earlier may go stale.
                 TimeSpan ts = DateTime.Now.Subtract(lastConfigLoadTime);
-                // Nothing locks this block, so concurrent requests may each build a new manager.
+                // Requests wait here one at a time, so only the first after the interval rebuilds.
                 if (_instance == null || ts.TotalSeconds > 10)
                 {
                     string configFile = ImageTemplateConfiguration.Instance.ConfigFilePath;

@@ -75,7 +75,10 @@ namespace ImageTemplateNet
                 Image dropImg = new Bitmap(dropRect.Width, dropRect.Height);
                 Graphics dropImgGraph = Graphics.FromImage(dropImg);
 
-                dropImgGraph.FillRectangle(new SolidBrush(panelConfig.DropShadowColor), dropRect);
+                using (Brush dropBrush = new SolidBrush(panelConfig.DropShadowColor))
+                {
+                    dropImgGraph.FillRectangle(dropBrush, dropRect);
+                }
 
                 int panelWidth = dropRect.Width - Math.Abs(panelConfig.DropShadowX);
                 // The bottom padding stretches the panel's drawn height past the offset-reduced
@@ -101,20 +104,26 @@ namespace ImageTemplateNet
                 // The image is drawn into the configured bounds; the panelLeft and panelTop values
                 // set just above are not used.
                 panelGraphics.DrawImage(imgW, panelConfig.Bounds);
+                imgW.Dispose();
+                dropImg.Dispose();
 
             }
             else
             {
                 Image imgW = ImageUtility.RotateImage(panelImage, panelConfig.BackgroundColor, angle1);
                 panelGraphics.DrawImage(imgW, panelConfig.X, panelConfig.Y);
+                imgW.Dispose();
             }
+            panelImage.Dispose();
 
             if (panelConfig.BorderWidth > 0)
             {
                 // The border is drawn unrotated, even when the panel has been rotated.
-                panelGraphics.DrawRectangle(new Pen(panelConfig.BorderColor, 
-                    panelConfig.BorderWidth), 
-                    panelConfig.Bounds);
+                using (Pen borderPen = new Pen(panelConfig.BorderColor, 
+                    panelConfig.BorderWidth))
+                {
+                    panelGraphics.DrawRectangle(borderPen, panelConfig.Bounds);
+                }
             }
         }
 

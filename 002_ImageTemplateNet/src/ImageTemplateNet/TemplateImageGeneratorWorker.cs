@@ -166,7 +166,7 @@ namespace ImageTemplateNet
                             ElementConfig eConfig = GetConfigClone(templateElementHolder);
                             List<TemplateElementHolder> childElements = GetChildrenConfigClones(
                                                                         templateElementHolder.ChildElements);
-                            var drawContext = new DrawContext(g, template, null, eConfig, childElements, Size.Empty);
+                            var drawContext = new DrawContext(g, template, null, eConfig, childElements, bmp.Size);
                             templateElementHolder.Element.Draw(drawContext);
                             if (addWatermark)
                             {
@@ -185,6 +185,7 @@ namespace ImageTemplateNet
                         }
                         e.SetDelay((int)templateElementHolder.Config.Duration);
                         e.AddFrame(rotatedBitmap);
+                        if (rotatedBitmap != bmp) rotatedBitmap.Dispose();
                     }
                     
                 }
@@ -244,6 +245,7 @@ namespace ImageTemplateNet
                 maxHeight = template.Height;
             }
 
+            bmp.Dispose();
             using (bmp = new Bitmap(maxWidth, maxHeight))
             {
                 using (Graphics g = Graphics.FromImage(bmp))
@@ -277,6 +279,7 @@ namespace ImageTemplateNet
                     using (MemoryStream ms = new MemoryStream())
                     {
                         rotatedBitmap.Save(ms, GetCodecInfo(contentType), encoderParams);
+                        if (rotatedBitmap != bmp) rotatedBitmap.Dispose();
                         return ms.ToArray();
                     }
                 }
@@ -307,7 +310,12 @@ namespace ImageTemplateNet
                             int indexStop = configKey.LastIndexOf(']');
 
                             string indexS = configKey.Substring(indexStart, indexStop - indexStart);
-                            int index = Convert.ToInt32(indexS);
+                            int index;
+                            if (indexStart == 0 || !int.TryParse(indexS, out index))
+                            {
+                                log.Warn("Ignoring unreadable index in '" + key + "'");
+                                continue;
+                            }
                             configKey = configKey.Substring(0, indexStart - 1);
 
                             string val = currentContext.Request.QueryString[key];

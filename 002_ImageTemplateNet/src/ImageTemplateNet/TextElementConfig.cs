@@ -151,10 +151,6 @@ namespace ImageTemplateNet
  
 		#region ElementConfig Members
 
-		/// <summary>
-		/// Copies every setting except ContentType, so a clone always carries the default
-		/// TextContentType.
-		/// </summary>
 		public override ElementConfig Clone()
 		{
 			TextElementConfig tec=new TextElementConfig(this.ParentElement);
@@ -177,6 +173,7 @@ namespace ImageTemplateNet
 			tec.Underline=this.Underline;
 			tec.AutoFit=this.AutoFit;
 			tec.MinimumFontSize=this.MinimumFontSize;
+			tec.ContentType=this.ContentType;
 
 			return tec;
 		}

@@ -38,9 +38,14 @@ namespace ImageTemplateNet
             {
                 // Fitting uses the box found above, so a measured box leaves little room for the
                 // font size to change.
+                Font unfitted = font;
                 font = Lantadex.Drawing.FontUtility.GetClosestFit(g, font, textConfig.Text, stringBounds.Size, textConfig.MinimumFontSize);
+                if (font != unfitted) unfitted.Dispose();
             }
             g.DrawString(textConfig.Text, font, textColorBrush, stringBounds, stringFormat);
+            font.Dispose();
+            stringFormat.Dispose();
+            textColorBrush.Dispose();
         }
 
         /// <summary>
@@ -73,6 +78,7 @@ namespace ImageTemplateNet
             {
                 stringSize = g.MeasureString(textConfig.Text, font);
             }
+            font.Dispose();
 
             return stringSize;
         }

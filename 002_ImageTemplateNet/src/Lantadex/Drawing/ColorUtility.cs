@@ -21,8 +21,7 @@ namespace Lantadex.Drawing
 			{
 				if(color.StartsWith("#"))
 				{//we have an absolute hex code
-					// '#RRGGBB' is opaque; '#AARRGGBB' keeps its alpha.
-					c=HexColor.GetColorFromHex(color.Length==7 ? "FF"+color.Substring(1) : color.Substring(1));
+					c=HexColor.GetColorFromHex(color.Substring(1));
 				}
 				else
 				{//we have one of the named colors

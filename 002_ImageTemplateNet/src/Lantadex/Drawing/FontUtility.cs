@@ -10,13 +10,15 @@ namespace Lantadex.Drawing
             SizeF strSize = g.MeasureString(text, font);
             if (strSize.Width > rect.Width)
             {
-                rect.Width = strSize.Width + strSize.Width * 1.05f;
+                rect.Width = strSize.Width * 1.05f;
             }
             return rect;
         }
 
         public static Font GetClosestFit(Graphics g, Font font, string text, SizeF size, float minimumPointSize)
         {
+            // Fonts made here replace each other; the caller's own font is left for it to dispose.
+            Font original = font;
             while (true)
             {
                 SizeF newSize = g.MeasureString(text, font, (int)size.Width);
@@ -28,11 +30,12 @@ namespace Lantadex.Drawing
                     //if the font is too small then stop trying and use the smallest one
                     if (newFontSize < minimumPointSize)
                     {
-                        
-                        font = new Font(font.Name, minimumPointSize, font.Style, font.Unit);
+                        if (font != original) font.Dispose();
+                        font = new Font(original.Name, minimumPointSize, original.Style, original.Unit);
                         break;// hit our minimum limit, set the string and stop
                     }
-                    font = new Font(font.Name, newFontSize, font.Style, font.Unit);
+                    if (font != original) font.Dispose();
+                    font = new Font(original.Name, newFontSize, original.Style, original.Unit);
                 }
                 else
                 {

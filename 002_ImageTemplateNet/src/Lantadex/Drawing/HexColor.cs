@@ -11,7 +11,8 @@ namespace Lantadex.Drawing
 	{
 		/// <summary>
 		/// Sums each character as a base 16 digit weighted by its position from the right, so "1F"
-		/// gives 1*16 + 15 = 31. The result is read as a packed ARGB integer.
+		/// gives 1*16 + 15 = 31. The result is read as a packed ARGB integer; six digits carry no
+		/// alpha and give an opaque color.
 		/// </summary>
 		public static Color GetColorFromHex(string hex)
 		{
@@ -22,7 +23,7 @@ namespace Lantadex.Drawing
 			//loop through the characters that make up the string..
 			for(int i=0;i<c.Length;i++)
 			{
-				char digit=c[i];
+				char digit=char.ToUpperInvariant(c[i]);
 				int pow = c.Length - i - 1;
 				int digi;
 				if (char.IsDigit(digit))
@@ -38,7 +39,7 @@ namespace Lantadex.Drawing
 				int val=(int)Math.Pow(16, pow) * digi;
 				sum+=val;
 			}
-			return Color.FromArgb(sum);
+			return c.Length==6 ? Color.FromArgb(255, Color.FromArgb(sum)) : Color.FromArgb(sum);
 		}
 	}
 }
