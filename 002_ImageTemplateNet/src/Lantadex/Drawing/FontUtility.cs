@@ -27,14 +27,14 @@ namespace Lantadex.Drawing
                     newSize.Height > size.Height)
                 {
                     float newFontSize = font.Size - 0.5f;
+                    if (font != original) font.Dispose();
                     //if the font is too small then stop trying and use the smallest one
                     if (newFontSize < minimumPointSize)
                     {
-                        if (font != original) font.Dispose();
+                        
                         font = new Font(original.Name, minimumPointSize, original.Style, original.Unit);
                         break;// hit our minimum limit, set the string and stop
                     }
-                    if (font != original) font.Dispose();
                     font = new Font(original.Name, newFontSize, original.Style, original.Unit);
                 }
                 else
