@@ -1,15 +1,15 @@
 #!/bin/sh
 # Builds ImageTemplateNet, puts its assemblies in the site's bin/ and serves the site through
 # Debian's mono-fastcgi-server4 behind nginx-light: http://127.0.0.1:8080/ImageGeneration.axd
-# Usage: ./start-site.sh [site folder] [--no-build]   (the site folder defaults to 002_ImageTemplateNet/web;
+# Usage: ./start-site.sh [site folder] [--no-build]   (the site folder defaults to ImageTemplateNet/web;
 # with --no-build its bin/ already holds the assemblies)
 set -e
 cd "$(dirname "$0")"
-site=$(cd "${1:-002_ImageTemplateNet/web}" && pwd)
+site=$(cd "${1:-ImageTemplateNet/web}" && pwd)
 if [ "$2" != "--no-build" ]; then
-    dotnet build -c Release 002_ImageTemplateNet/ImageTemplateNet.csproj
+    dotnet build -c Release ImageTemplateNet/ImageTemplateNet.csproj
     mkdir -p "$site/bin"
-    cp 002_ImageTemplateNet/bin/Release/net48/*.dll "$site/bin/"
+    cp ImageTemplateNet/bin/Release/net48/*.dll "$site/bin/"
 fi
 # a site started before is stopped first
 pkill -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:9000" && sleep 1

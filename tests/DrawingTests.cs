@@ -133,7 +133,7 @@ public class DrawingTests
     [Fact]
     public void TemplatesFileIsReadInlineAndThroughConfigSource()
     {
-        string web = Path.Combine(SiteFixture.Root, "002_ImageTemplateNet", "web");
+        string web = Path.Combine(SiteFixture.Root, "ImageTemplateNet", "web");
         var manager = new FileTemplateManager(Path.Combine(web, "templates.config"));
         Assert.Equal(7, manager.GetTemplates().Count);
         Assert.Equal("defaultTemplate", manager.GetDefaultTemplate().Id);

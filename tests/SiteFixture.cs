@@ -18,7 +18,7 @@ public class SiteFixture : IDisposable
 
     public SiteFixture()
     {
-        Copy(new DirectoryInfo(Path.Combine(Root, "002_ImageTemplateNet", "web")), Site);
+        Copy(new DirectoryInfo(Path.Combine(Root, "ImageTemplateNet", "web")), Site);
         Directory.CreateDirectory(Path.Combine(Site, "bin"));
         foreach (string name in new[] { "ImageTemplateNet", "Lantadex.Common", "Stubs", "log4net", "Antlr4.StringTemplate" })
         {
