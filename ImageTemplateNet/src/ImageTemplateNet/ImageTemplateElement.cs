@@ -129,8 +129,8 @@ namespace ImageTemplateNet
                     if (imageConfig.ContentAlignment == System.Drawing.ContentAlignment.BottomCenter)
                     {
                         workRect = new Rectangle(
-                            workRect.X + (intGZ(workRect.Width - img.Width)) / 2,
-                            workRect.Y + intGZ(workRect.Height - img.Height - caption_height),
+                            workRect.X + (ClampAtZero(workRect.Width - img.Width)) / 2,
+                            workRect.Y + ClampAtZero(workRect.Height - img.Height - caption_height),
                             img.Width,
                             img.Height);
                     }
@@ -138,23 +138,23 @@ namespace ImageTemplateNet
                     {
                         workRect = new Rectangle(
                             workRect.X,
-                            workRect.Y + intGZ(workRect.Height - img.Height - caption_height),
+                            workRect.Y + ClampAtZero(workRect.Height - img.Height - caption_height),
                             img.Width,
                             img.Height);
                     }
                     else if (imageConfig.ContentAlignment == System.Drawing.ContentAlignment.BottomRight)
                     {
                         workRect = new Rectangle(
-                            workRect.X + intGZ(workRect.Width - img.Width),
-                            workRect.Y + intGZ(workRect.Height - img.Height - caption_height),
+                            workRect.X + ClampAtZero(workRect.Width - img.Width),
+                            workRect.Y + ClampAtZero(workRect.Height - img.Height - caption_height),
                             img.Width,
                             img.Height);
                     }
                     else if (imageConfig.ContentAlignment == System.Drawing.ContentAlignment.MiddleCenter)
                     {
                         workRect = new Rectangle(
-                            workRect.X + intGZ(workRect.Width - img.Width) / 2,
-                            workRect.Y + intGZ(workRect.Height - img.Height - caption_height) / 2,
+                            workRect.X + ClampAtZero(workRect.Width - img.Width) / 2,
+                            workRect.Y + ClampAtZero(workRect.Height - img.Height - caption_height) / 2,
                             img.Width,
                             img.Height);
                     }
@@ -162,22 +162,22 @@ namespace ImageTemplateNet
                     {
                         workRect = new Rectangle(
                             workRect.X,
-                            workRect.Y + intGZ(workRect.Height - img.Height - caption_height) / 2,
+                            workRect.Y + ClampAtZero(workRect.Height - img.Height - caption_height) / 2,
                             img.Width,
                             img.Height);
                     }
                     else if (imageConfig.ContentAlignment == System.Drawing.ContentAlignment.MiddleRight)
                     {
                         workRect = new Rectangle(
-                            workRect.X + intGZ(workRect.Width - img.Width),
-                            workRect.Y + intGZ(workRect.Height - img.Height - caption_height) / 2,
+                            workRect.X + ClampAtZero(workRect.Width - img.Width),
+                            workRect.Y + ClampAtZero(workRect.Height - img.Height - caption_height) / 2,
                             img.Width,
                             img.Height);
                     }
                     else if (imageConfig.ContentAlignment == System.Drawing.ContentAlignment.TopCenter)
                     {
                         workRect = new Rectangle(
-                            workRect.X + intGZ(workRect.Width - img.Width) / 2,
+                            workRect.X + ClampAtZero(workRect.Width - img.Width) / 2,
                             workRect.Y,
                             img.Width,
                             img.Height);
@@ -193,7 +193,7 @@ namespace ImageTemplateNet
                     else if (imageConfig.ContentAlignment == System.Drawing.ContentAlignment.TopRight)
                     {
                         workRect = new Rectangle(
-                            workRect.X + intGZ(workRect.Width - img.Width),
+                            workRect.X + ClampAtZero(workRect.Width - img.Width),
                             workRect.Y,
                             img.Width,
                             img.Height);
@@ -256,7 +256,7 @@ namespace ImageTemplateNet
         /// <summary>
         /// Clamps negative values to zero.
         /// </summary>
-        private int intGZ(int input)
+        private int ClampAtZero(int input)
         {
             return input > 0 ? input : 0;
         }

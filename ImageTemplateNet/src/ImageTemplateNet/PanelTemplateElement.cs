@@ -31,27 +31,27 @@ namespace ImageTemplateNet
                 }
             }
 
-            float angle1 = 0;
+            float angle = 0;
             if(panelConfig.Angle != null)
             {
                 if(panelConfig.Angle.Start != panelConfig.Angle.End)
                 {
                     //random
                     Random r = new Random(DateTime.Now.Millisecond);
-                    angle1 =(float)(panelConfig.Angle.Start + (r.NextDouble() * (panelConfig.Angle.End - panelConfig.Angle.Start)));
+                    angle =(float)(panelConfig.Angle.Start + (r.NextDouble() * (panelConfig.Angle.End - panelConfig.Angle.Start)));
                     if (panelConfig.RandomAngleDirection == RandomAngleDirection.Both)
                     {
                         //apply a 50/50 chance to flip the angle direction
                         if (r.Next(100) > 50)
                         {
-                            angle1 = angle1 * -1;
+                            angle = angle * -1;
                         }
                     }
                 }
                 else
                 {
                     //static
-                    angle1 = panelConfig.Angle.Start;
+                    angle = panelConfig.Angle.Start;
                 }
             }
 
@@ -97,22 +97,22 @@ namespace ImageTemplateNet
                 dropImgGraph.Dispose();
 
                 // Both the shadow and the panel are rotated together, as one image.
-                Image imgW = ImageUtility.RotateImage(dropImg, panelConfig.BackgroundColor, angle1);
+                Image rotatedImage = ImageUtility.RotateImage(dropImg, panelConfig.BackgroundColor, angle);
 
                 panelLeft += context.ElementConfig.X;
                 panelTop += context.ElementConfig.Y;
                 // The image is drawn into the configured bounds; the panelLeft and panelTop values
                 // set just above are not used.
-                panelGraphics.DrawImage(imgW, panelConfig.Bounds);
-                imgW.Dispose();
+                panelGraphics.DrawImage(rotatedImage, panelConfig.Bounds);
+                rotatedImage.Dispose();
                 dropImg.Dispose();
 
             }
             else
             {
-                Image imgW = ImageUtility.RotateImage(panelImage, panelConfig.BackgroundColor, angle1);
-                panelGraphics.DrawImage(imgW, panelConfig.X, panelConfig.Y);
-                imgW.Dispose();
+                Image rotatedImage = ImageUtility.RotateImage(panelImage, panelConfig.BackgroundColor, angle);
+                panelGraphics.DrawImage(rotatedImage, panelConfig.X, panelConfig.Y);
+                rotatedImage.Dispose();
             }
             panelImage.Dispose();
 

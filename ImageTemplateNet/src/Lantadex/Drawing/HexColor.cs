@@ -25,18 +25,18 @@ namespace Lantadex.Drawing
 			{
 				char digit=char.ToUpperInvariant(c[i]);
 				int pow = c.Length - i - 1;
-				int digi;
+				int digitValue;
 				if (char.IsDigit(digit))
 				{
 					// Subtracting 48 maps '0' to '9' onto 0 to 9.
-					digi = digit-48;
+					digitValue = digit-48;
 				}
 				else 
 				{
 					// Subtracting 65 and adding 10 maps upper case 'A' to 'F' onto 10 to 15.
-					digi = digit - 65 + 10;
+					digitValue = digit - 65 + 10;
 				}
-				int val=(int)Math.Pow(16, pow) * digi;
+				int val=(int)Math.Pow(16, pow) * digitValue;
 				sum+=val;
 			}
 			return c.Length==6 ? Color.FromArgb(255, Color.FromArgb(sum)) : Color.FromArgb(sum);
