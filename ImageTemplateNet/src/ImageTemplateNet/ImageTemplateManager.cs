@@ -23,7 +23,7 @@ namespace ImageTemplateNet
     /// </summary>
     public class ImageTemplateManager
     {
-        //a static singleton instance of this class that is delivered from the Instance() method. See the Instance() method for details.
+        //a static singleton instance of this class that is delivered from the Instance property. See the Instance property for details.
         private static ImageTemplateManager _instance;
         /// <summary>
         /// Starts at DateTime.MinValue, so the first Instance call always loads.
@@ -40,7 +40,7 @@ namespace ImageTemplateNet
 
         /// <summary>
         /// Creates a new ImageTemplateManager based on a configuration file.  Note that this is a protected methoid
-        /// and users will need to retrieve the current instance by using the ImageTemplateNetManager.Instance() method.
+        /// and users will need to retrieve the current instance by using the ImageTemplateManager.Instance property.
         /// </summary>
         /// <param name="configPath"></param>
         protected ImageTemplateManager(string configPath)
