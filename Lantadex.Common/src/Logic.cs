@@ -4,9 +4,7 @@ namespace Lantadex.Common {
         /// Uses string equality, so the match is case-sensitive; an empty list returns false.
         /// </summary>
         public static bool IsIn(string val, params string[] toCompare) {
-            string t;
-            foreach (string t_loopVariable in toCompare) {
-                t = t_loopVariable;
+            foreach (string t in toCompare) {
                 if (t == val) {
                     return true;
                 }

@@ -16,9 +16,7 @@ namespace ImageTemplateNet
         {
             get
             {
-                ImageTemplateConfiguration returnValue = (ImageTemplateConfiguration)
-                ConfigurationSettings.GetConfig("imageTemplate");
-                return returnValue;
+                return (ImageTemplateConfiguration)ConfigurationSettings.GetConfig("imageTemplate");
             }
         }
 

@@ -143,9 +143,7 @@ namespace ImageTemplateNet
 		{
 			get
 			{
-				
-				Font f=new Font(m_FontFamily,m_FontSize,FontStyle,GraphicsUnit.Point);
-				return f;
+				return new Font(m_FontFamily,m_FontSize,FontStyle,GraphicsUnit.Point);
 			}
 		}
  
