@@ -13,7 +13,7 @@ namespace ImageTemplateNet
 
         private DirectoryInfo m_cacheDir;
 
-        private Thread t;
+        private Thread cleanerThread;
         private int m_CachedFileMaximumAccessTimeMinutes;
         private volatile bool threadRunning = false;
         private object deleteFileLock = new object();
@@ -39,8 +39,8 @@ namespace ImageTemplateNet
         public void Start()
         {
             threadRunning = true;
-            t = new Thread(CleanDirectoryThreadEntry);
-            t.Start();
+            cleanerThread = new Thread(CleanDirectoryThreadEntry);
+            cleanerThread.Start();
         }
 
         public void Stop()
@@ -55,11 +55,9 @@ namespace ImageTemplateNet
             if (cacheDir.Exists)
             {
                 FileInfo[] files;
-                DateTime now;
                 lock (deleteFileLock)
                 {
                     files = cacheDir.GetFiles();
-                    now = DateTime.Now;
                     foreach (var fileInfo in files)
                     {
                         try
