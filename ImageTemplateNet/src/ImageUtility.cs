@@ -13,10 +13,10 @@ public class ImageUtility
     {
     }
 
-    public static Bitmap RotateImage(Image image, Color backgroundColor, float angle2)
+    public static Bitmap RotateImage(Image image, Color backgroundColor, float angle)
     {
         // A zero angle skips the effect and returns a plain copy, without the background fill.
-        if (angle2 == 0)
+        if (angle == 0)
             return new Bitmap(image);
 
         lock (SyncLock)
@@ -24,7 +24,7 @@ public class ImageUtility
             // The cast requires the image to be a Bitmap; any other Image type fails here.
             PaintDotNet.Surface s = PaintDotNet.Surface.CopyFromBitmap((Bitmap)image);
 
-            RectangleF pointRectf = GetRotatedPoints(angle2, image.Width, image.Height);
+            RectangleF pointRectf = GetRotatedPoints(angle, image.Width, image.Height);
             Size rotatedImageSize = pointRectf.Size.ToSize();
 
             // The surface is widened by the magnitude of the leftmost rotated corner so that the
@@ -37,18 +37,17 @@ public class ImageUtility
 
             PaintDotNet.Effects.RotateZoomEffect effect =
                 new PaintDotNet.Effects.RotateZoomEffect();
-            double angle = (double)angle2;
             double tilt = 0.0;
             PaintDotNet.Effects.RotateZoomEffectConfigToken token =
                 new PaintDotNet.Effects.RotateZoomEffectConfigToken(
-                    true, 1.0f, 1.0f, (float)angle, 1.0f, new PointF(75, 75), false, true);
+                    true, 1.0f, 1.0f, angle, 1.0f, new PointF(75, 75), false, true);
 
             // The offsets are divided by 100 before they are handed to the effect token.
             token.Offset = new PointF((rotatedImageSize.Width - image.Width) / 100.0f, pointRectf.Y / 100.0f);
-            token.PreRotateZ = (float)angle;
+            token.PreRotateZ = angle;
             // The angle in degrees is also converted to radians here: for 30 degrees, 30 * PI /
             // 180 is about 0.524.
-            token.PostRotateZ = (float)(-angle - angle2 * Math.PI / 180);
+            token.PostRotateZ = (float)(-angle - angle * Math.PI / 180);
             token.Tilt = (float)Math.Asin(tilt / 90);
             token.SourceAsBackground = false;
             token.Tile = false;
@@ -83,7 +82,6 @@ public class ImageUtility
     private static RectangleF GetRotatedPoints(float angle, int imageWidth, int imageHeight)
     {
         PointF[] points = new PointF[3];
-        byte[] types = new byte[3];
 
         //Set up to rotate a sample point...
         double theta = angle * Math.PI / 180; //pi
@@ -104,27 +102,21 @@ public class ImageUtility
         points[1] = new PointF((float)(halfImageWidth + cosThetaHalfW + sinThetaHalfH), (float)(halfImageHeight - cosThetaHalfH + sinThetaHalfW));
         points[2] = new PointF((float)(halfImageWidth - cosThetaHalfW - sinThetaHalfH), (float)(halfImageHeight + cosThetaHalfH - sinThetaHalfW));
 
-        types[0] = 0;
-        types[1] = 1;
-        types[2] = 1;
-
         //Get the new image size to resize to...
         //Add all points to a GraphicsPath
-        GraphicsPath pts = new GraphicsPath();
+        GraphicsPath path = new GraphicsPath();
         // The size comes from the bounds of the rotated full rectangle, not from the three sample
         // points.
-        pts.AddRectangle(new Rectangle(0, 0, imageWidth, imageHeight));
+        path.AddRectangle(new Rectangle(0, 0, imageWidth, imageHeight));
         //Rotate the matrix
         Matrix m = new Matrix();
-        PointF midPoint = new PointF(imageWidth * 0.5F, imageHeight * 0.5F);
-        // Rotation is about the origin; midPoint is not passed to it. Only the width and height of
-        // the bounds are used.
+        // Rotation is about the origin; only the width and height of the bounds are used.
         m.Rotate(angle);
-        pts.Transform(m);
+        path.Transform(m);
 
         //Get the bounds of the new image
-        RectangleF bounds = pts.GetBounds();
-        pts.Dispose();
+        RectangleF bounds = path.GetBounds();
+        path.Dispose();
         m.Dispose();
 
         //Find the smallest, largest x,y co-ords of the sample of corners.
