@@ -134,15 +134,15 @@ namespace ImageTemplateNet
             }
         }
 
-        private void RemovedCallback(String k, Object v, CacheItemRemovedReason r)
+        private void RemovedCallback(String key, Object value, CacheItemRemovedReason reason)
         {
             try
             {
-                File.Delete((string)v);
+                File.Delete((string)value);
             }
             catch (Exception ex)
             {
-                log.Error("Problem deleting file '" + v + "' from the cache after it expired", ex);
+                log.Error("Problem deleting file '" + value + "' from the cache after it expired", ex);
             }
         }
 
@@ -150,7 +150,7 @@ namespace ImageTemplateNet
         {
             AnimatedGifEncoder e = new AnimatedGifEncoder();
             e.SetQuality(1);
-            e.SetDispose(3);
+            e.SetDispose(AnimatedGifEncoderConstants.DM_REVERT);
             using(MemoryStream ms = new MemoryStream())
             {
                 e.Start(ms);
@@ -206,9 +206,8 @@ namespace ImageTemplateNet
         {
             Bitmap bmp = new Bitmap(1, 1);
             List<TemplateElementHolder> elementHolders = new List<TemplateElementHolder>();
-            foreach (TemplateElementHolder templateElementHolder in template.Elements)
+            foreach (TemplateElementHolder elementHolder in template.Elements)
             {
-                TemplateElementHolder elementHolder = templateElementHolder;
                 var eConfig = GetConfigClone(elementHolder);
                 var childElements = GetChildrenConfigClones(elementHolder.ChildElements);
                 elementHolders.Add(new TemplateElementHolder(elementHolder.Element, eConfig, childElements));
@@ -223,9 +222,8 @@ namespace ImageTemplateNet
                 maxHeight = -1;
                 using (Graphics calcBoundsG = Graphics.FromImage(bmp))
                 {
-                    foreach (var elementHolder in elementHolders)
+                    foreach (TemplateElementHolder holder in elementHolders)
                     {
-                        TemplateElementHolder holder = elementHolder;
                         var context = new DrawContext(calcBoundsG, template, null, holder.Config, holder.ChildElements, Size.Empty);
                         Rectangle bounds = holder.Element.GetBounds(context);
                         if ((bounds.Top + bounds.Height) > maxHeight)
@@ -252,9 +250,8 @@ namespace ImageTemplateNet
                 {
                     g.PageUnit = template.GraphicsUnit;
                     g.Clear(template.BackgroundColor);
-                    foreach (var elementHolder in elementHolders)
+                    foreach (TemplateElementHolder holder in elementHolders)
                     {
-                        TemplateElementHolder holder = elementHolder;
                         var context = new DrawContext(g, template, null, holder.Config, holder.ChildElements, new Size(maxWidth, maxHeight));
                         holder.Element.Draw(context);
                     }
@@ -286,7 +283,7 @@ namespace ImageTemplateNet
             }
         }
 
-        private Bitmap GetBitmapWithCorrectPallete(Bitmap bmp)
+        private Bitmap GetBitmapWithCorrectPalette(Bitmap bmp)
         {
             OctreeQuantizer quantizer = new OctreeQuantizer(255, 8);
             return quantizer.Quantize(bmp); 
@@ -323,31 +320,31 @@ namespace ImageTemplateNet
                             if ((pInfo != null) && (pInfo.PropertyType.IsArray))
                             {
                                 Type elementType = pInfo.PropertyType.GetElementType();
-                                Array t = (Array)pInfo.GetValue(eConfig, null);
-                                int currentLength = (t == null) ? 0 : t.Length;
+                                Array values = (Array)pInfo.GetValue(eConfig, null);
+                                int currentLength = (values == null) ? 0 : values.Length;
                                 // a request can only fill as many new slots as it has query-string values
                                 if (index < 0 || index > currentLength + currentContext.Request.QueryString.Count)
                                 {
                                     log.Warn("Ignoring out of range index " + index + " for '" + key + "'");
                                     continue;
                                 }
-                                if (t == null)
+                                if (values == null)
                                 {
-                                    t = Array.CreateInstance(elementType, index + 1);
+                                    values = Array.CreateInstance(elementType, index + 1);
                                 }
                                 else
                                 {
-                                    if (index >= t.Length)
+                                    if (index >= values.Length)
                                     {
-                                        Array a = Array.CreateInstance(elementType, index + 1);
-                                        Array.Copy(t, a, t.Length);
-                                        t = a;
+                                        Array longerValues = Array.CreateInstance(elementType, index + 1);
+                                        Array.Copy(values, longerValues, values.Length);
+                                        values = longerValues;
                                     }
                                 }
                                 object convertedValue = Convert.ChangeType(val, elementType);
-                                t.SetValue(convertedValue, index);
+                                values.SetValue(convertedValue, index);
 
-                                pInfo.SetValue(eConfig, t, null);
+                                pInfo.SetValue(eConfig, values, null);
                             }
                         }
                         else
@@ -375,8 +372,7 @@ namespace ImageTemplateNet
         {
             foreach (Attribute a in p.GetCustomAttributes(true))
             {
-                DesignTimePropertyAttribute dtpa = a as DesignTimePropertyAttribute;
-                if (dtpa != null)
+                if (a is DesignTimePropertyAttribute)
                 {
                     return true;
                 }
@@ -397,8 +393,7 @@ namespace ImageTemplateNet
 
         private static ImageCodecInfo GetCodecInfo(string mimeType)
         {
-            ImageCodecInfo[] encoders;
-            encoders = ImageCodecInfo.GetImageEncoders();
+            ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
             foreach (ImageCodecInfo encoder in encoders)
             {
                 if (encoder.MimeType == mimeType)
@@ -411,12 +406,12 @@ namespace ImageTemplateNet
 
         private string GetImageContentType(string fileName)
         {
-            string returnValue = Path.GetExtension(fileName);
-            if (returnValue.StartsWith("."))
+            string extension = Path.GetExtension(fileName);
+            if (extension.StartsWith("."))
             {
-                returnValue = returnValue.Substring(1);
+                extension = extension.Substring(1);
             }
-            return ("image/" + returnValue).ToLower();
+            return ("image/" + extension).ToLower();
         }
 
         private string GetImageContentType(ImageFormat format)
